@@ -1949,7 +1949,7 @@ namespace ElbeTix
 							SetPanelInst_LB_DeleteFileName("Uninstall BlobCom...");
 							if(FlagSP10)
 							{
-								AveService.BlobCom("UninstallBlobCom", myLog);
+								AveService.BlobCom("UninstallBlobCom ", myLog);
 
 								if (AveAgentCheck.CheckRBSRegist(myLog))
 								{

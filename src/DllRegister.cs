@@ -32,13 +32,13 @@ namespace ElbeTix
         private static extern void GetSystemInfo(ref SYSTEM_INFO cpuinfo); // 檢查平台是多少位
 
         [DllImport("kernel32.dll", EntryPoint = "LoadLibrary")]
-        private static extern int LoadLibrary([MarshalAs(UnmanagedType.LPStr)]string lpLibFileName); //返回引用模塊
+        private static extern IntPtr LoadLibrary([MarshalAs(UnmanagedType.LPStr)]string lpLibFileName); //返回引用模塊
 
         [DllImport("kernel32.dll", EntryPoint = "GetProcAddress")]
-        private static extern uint GetProcAddress(int hModule, [MarshalAs(UnmanagedType.LPStr)]string lpProcName); // 得到模塊方法
+        private static extern IntPtr GetProcAddress(IntPtr hModule, [MarshalAs(UnmanagedType.LPStr)]string lpProcName); // 得到模塊方法
 
         [DllImport("kernel32.dll", EntryPoint = "FreeLibrary")]
-        private static extern int FreeLibrary(int hModule); //釋放模塊
+        private static extern int FreeLibrary(IntPtr hModule); //釋放模塊
         #endregion
 
         public DllRegister(string dllName, AveLogger mylog)
@@ -68,18 +68,18 @@ namespace ElbeTix
             
         }
 
-        private Delegate GetAddress(int dllModule, string functionName, Type type)
+        private Delegate GetAddress(IntPtr dllModule, string functionName, Type type)
         {
-            uint address = GetProcAddress(dllModule, functionName);
+            IntPtr address = GetProcAddress(dllModule, functionName);
 
-            if (address == 0)
+            if (address == IntPtr.Zero)
             {
                 return null;
             }
             else
             {
                 return Marshal.GetDelegateForFunctionPointer(
-                    (IntPtr)address, type);
+                    address, type);
             }
         }
 
@@ -87,7 +87,7 @@ namespace ElbeTix
         {
             if (File.Exists(mDllFullName))
             {
-                int dllModule = 0;
+                IntPtr dllModule = IntPtr.Zero;
                 try
                 {
                     dllModule = LoadLibrary(mDllFullName);//返回引用模塊
@@ -128,7 +128,7 @@ namespace ElbeTix
         {
             if (File.Exists(mDllFullName))
             {
-                int dllModule = 0;
+                IntPtr dllModule = IntPtr.Zero;
                 try
                 {
                     dllModule = LoadLibrary(mDllFullName);//返回引用模塊

@@ -113,7 +113,6 @@ namespace ElbeTix
                 string str2 = string.Empty;
                 str2 = " -o copyappbincontent";
                 ProcessStartInfo info = new ProcessStartInfo();
-                Environment.CurrentDirectory = null;
                 // FlagSP10 selects the hive 14 tools folder; otherwise hive 12 is used.
                 if (AgentUninstall.FlagSP10)
                 {
@@ -154,7 +153,6 @@ namespace ElbeTix
                 string str4 = string.Empty;
                 str4 = " -o uninstallfeature -filename " + str3;
                 ProcessStartInfo info = new ProcessStartInfo();
-                Environment.CurrentDirectory = null;
                 if (AgentUninstall.FlagSP10)
                 {
                     Environment.CurrentDirectory = environmentVariable + @"\Microsoft Shared\web server extensions\14\BIN";

@@ -56,7 +56,7 @@ namespace ElbeTix
                 }
                 // Cuts the executable name off its full path and keeps the trailing backslash.
                 // "C:\x\setup.exe" becomes "C:\x\", so file names can be appended directly.
-                location = location.Substring(0, location.LastIndexOf("\\") + 1);
+                location = location.Substring(0, location.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 if (File.Exists(location + "result.xml"))
                 {
                     File.Delete(location + "result.xml");
@@ -753,7 +753,7 @@ namespace ElbeTix
                 #endregion Remove Archiver Audit Reg
                 if (!isNotDelete)
                 {
-                    hksubm.DeleteSubKey("ralmeno\\DocAve5", false);
+                    hklm.DeleteSubKeyTree("Software\\ralmeno\\DocAve5", false);
                 }
 
                 RegistryKey rkUninstall = hklmAll.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", true);
