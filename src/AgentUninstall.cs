@@ -1227,7 +1227,7 @@ namespace ElbeTix
 			if(panelInst.InvokeRequired)
 			{
 				MyDelegate9 d=new MyDelegate9(SetPanelFinishEnable);
-				panelFinish.Invoke(d,new object[]{cn});
+				panelInst.Invoke(d,new object[]{cn});
 			}
 			else
 			{
