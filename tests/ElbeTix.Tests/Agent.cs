@@ -23,16 +23,16 @@ namespace ElbeTix.Tests
         public static readonly string Programs = Root + "/Programs";
         public static readonly string ToolLog = Root + "/tools.log";
         public static readonly string Gac = Root + "/gac";
-        public static readonly string Desktop = Root + "/Desktop";
+        public static readonly string Desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
         public static readonly string ExeFolder = Path.GetDirectoryName(typeof(Form1).Assembly.Location) + "/";
-        public const string ProductKey = @"Software\ralmeno\DocAve5";
-        public const string TestService = "RalmeNoTestService";
+        public static readonly string ProductKey = @"Software\ralmeno\DocAve5";
+        // Mono's registry keeps key names in lower case, so only such a name matches itself.
+        public static readonly string TestService = "ralmenotestservice";
 
         static Agent()
         {
             string stubs = Path.GetFullPath(ExeFolder + "../../../../../stubs");
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Root + "/reg");
-            Environment.SetEnvironmentVariable("HOME", Root);
             Environment.SetEnvironmentVariable("CommonProgramFiles", stubs + "/CommonProgramFiles");
             Environment.SetEnvironmentVariable("PATH", stubs + "/bin:" + Environment.GetEnvironmentVariable("PATH"));
             Environment.SetEnvironmentVariable("TOOL_LOG", ToolLog);
