@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Threading;
 using Microsoft.Win32;
 using Xunit;
@@ -68,6 +70,12 @@ unsigned DllUnregisterServer(void) { return log_call(""DllUnregisterServer""); }
         /// </summary>
         public static void Install(string sharePoint = "12.0", long agentType = 0, int socketMode = 0, int managerPort = 1, string osName = "Microsoft Windows Server 2003")
         {
+            // The program's state is static, as in a process that uninstalls once.
+            typeof(AgentUninstall).GetField("done", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            foreach (FieldInfo flag in typeof(AgentUninstall).GetFields(BindingFlags.Static | BindingFlags.Public).Where(f => f.FieldType == typeof(bool)))
+            {
+                flag.SetValue(null, false);
+            }
             foreach (string dir in new[] { InstallPath, SharePointPath, Programs, Gac })
             {
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
@@ -100,6 +108,10 @@ unsigned DllUnregisterServer(void) { return log_call(""DllUnregisterServer""); }
             }
             File.Copy(Root + "/driver0.so", InstallPath + "bin/VSSDriver_x64.dll");
             File.Copy(Root + "/driver0.so", InstallPath + "bin/VDIDriver_x64.dll");
+            foreach (string dir in new[] { "SP2007UserClustering/Config", "SP2007Arch/Config", "FileMigrator/Config", "SP2007Feature", "Connector", "DeploymentFiles" })
+            {
+                Directory.CreateDirectory(InstallPath + "bin/" + dir);
+            }
             Run("chmod", "-R +x " + InstallPath + "bin", null);
             Directory.CreateDirectory(Programs + "/DocAve v5");
             Directory.CreateDirectory(Desktop);
@@ -108,6 +120,42 @@ unsigned DllUnregisterServer(void) { return log_call(""DllUnregisterServer""); }
             {
                 File.Delete(log);
             }
+            logStart = File.Exists(Log) ? new FileInfo(Log).Length : 0;
+        }
+
+        private static readonly string Log = Path.Combine(Path.GetTempPath(), "AgentUninstall.log");
+        private static long logStart;
+
+        /// <summary>
+        /// What the uninstaller logged since the agent was laid out.
+        /// </summary>
+        public static string Logged()
+        {
+            using (FileStream log = new FileStream(Log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                log.Seek(logStart, SeekOrigin.Begin);
+                return new StreamReader(log).ReadToEnd();
+            }
+        }
+
+        /// <summary>
+        /// Writes bin\name.dll, a strong-named assembly, and, when inGac, its folder in the GAC;
+        /// returns that folder.
+        /// </summary>
+        public static string Assembly(string name, bool inGac)
+        {
+            AssemblyName assemblyName = new AssemblyName(name) { Version = new Version(1, 0, 0, 0) };
+            assemblyName.SetPublicKey(typeof(object).Assembly.GetName().GetPublicKey());
+            AssemblyBuilder builder = AppDomain.CurrentDomain.DefineDynamicAssembly(assemblyName, AssemblyBuilderAccess.Save, InstallPath + "bin");
+            builder.DefineDynamicModule(name + ".dll", name + ".dll");
+            builder.Save(name + ".dll");
+            string folder = Gac + "/" + name + "/1.0.0.0__b77a5c561934e089";
+            if (inGac)
+            {
+                Directory.CreateDirectory(folder);
+                File.Copy(InstallPath + "bin/" + name + ".dll", folder + "/" + name + ".dll");
+            }
+            return folder;
         }
 
         public static void Write(string relativePath, string text)

@@ -78,9 +78,9 @@ namespace ElbeTix.Tests
         /// <summary>
         /// Runs "-remote" with Config.xml beside the exe and returns its result.xml.
         /// </summary>
-        internal static XmlElement Remote(string config, string osName, int socketMode = 0, int managerPort = 1)
+        internal static XmlElement Remote(string config, string osName, int socketMode = 0, int managerPort = 1, string sharePoint = "")
         {
-            Agent.Install("", 0, socketMode, managerPort, osName);
+            Agent.Install(sharePoint, 0, socketMode, managerPort, osName);
             File.WriteAllText(Agent.ExeFolder + "Config.xml", config);
             try
             {

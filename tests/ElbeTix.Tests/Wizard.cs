@@ -19,12 +19,6 @@ namespace ElbeTix.Tests
 
         public Wizard()
         {
-            // The wizard's state is static, as in a process that runs it once.
-            typeof(AgentUninstall).GetField("done", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-            foreach (FieldInfo flag in typeof(AgentUninstall).GetFields(BindingFlags.Static | BindingFlags.Public).Where(f => f.FieldType == typeof(bool)))
-            {
-                flag.SetValue(null, false);
-            }
             ui = new Thread(() =>
             {
                 AgentUninstall form = new AgentUninstall();
