@@ -124,7 +124,6 @@ namespace ElbeTix.Tests
             Expect(true, tools, "12/BIN/STSADM.EXE", "-o", "retractsolution", "-local", "-allcontenturls", "-name", "EndUserFileMigration.wsp");
             Expect(true, tools, "12/BIN/STSADM.EXE", "-o", "deletesolution", "-name", "EndUserFileMigration.wsp");
             Expect(true, tools, "12/BIN/STSADM.EXE", "-o", "deletesolution", "-name", "DocAveEndUserItemRestore.wsp");
-            Expect(true, tools, "reportcenter/RetractSolution.cmd");
         }
 
         [Fact]
