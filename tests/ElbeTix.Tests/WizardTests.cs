@@ -63,6 +63,7 @@ namespace ElbeTix.Tests
                 Assert.False(File.Exists(Agent.InstallPath + "logs/file0.log"));
                 Assert.True(File.Exists(Agent.InstallPath + "data/keep.cfg"));
                 Assert.True(wizard.Control<AveButton>("buttonNext").Enabled);
+                Assert.Equal(new[] { "VSSDriver_x64.dll DllUnregisterServer", "VDIDriver_x64.dll DllUnregisterServer" }, Agent.DriverCalls());
             }
         }
 
