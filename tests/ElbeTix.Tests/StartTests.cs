@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
@@ -78,9 +79,13 @@ namespace ElbeTix.Tests
         /// <summary>
         /// Runs "-remote" with Config.xml beside the exe and returns its result.xml.
         /// </summary>
-        internal static XmlElement Remote(string config, string osName, int socketMode = 0, int managerPort = 1, string sharePoint = "")
+        internal static XmlElement Remote(string config, string osName, int socketMode = 0, int managerPort = 1, string sharePoint = "", Action prepare = null)
         {
             Agent.Install(sharePoint, 0, socketMode, managerPort, osName);
+            if (prepare != null)
+            {
+                prepare();
+            }
             File.WriteAllText(Agent.ExeFolder + "Config.xml", config);
             try
             {
