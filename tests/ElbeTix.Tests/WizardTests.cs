@@ -62,6 +62,7 @@ namespace ElbeTix.Tests
                 Assert.Contains(texts, t => t.StartsWith(Agent.InstallPath));
                 Assert.False(File.Exists(Agent.InstallPath + "logs/file0.log"));
                 Assert.True(File.Exists(Agent.InstallPath + "data/keep.cfg"));
+                Assert.True(File.Exists(Agent.InstallPath + "Tomcat/conf/server.xml"));
                 Assert.True(wizard.Control<AveButton>("buttonNext").Enabled);
                 Assert.Equal(new[] { "VSSDriver_x64.dll DllUnregisterServer", "VDIDriver_x64.dll DllUnregisterServer" }, Agent.DriverCalls());
             }
