@@ -54,7 +54,7 @@ namespace ElbeTix
                     mylog.WriteEntry("Docave is not exist.", EventLogEntryType.Error);
                     return;
                 }
-                // Cuts the executable name off its full path and keeps the trailing backslash.
+                // Cuts the executable name off its full path and keeps the trailing separator.
                 // "C:\x\setup.exe" becomes "C:\x\", so file names can be appended directly.
                 location = location.Substring(0, location.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 if (File.Exists(location + "result.xml"))

@@ -16,14 +16,14 @@ namespace ElbeTix
             this.ShowInTaskbar = false;
             this.ControlBox = false;
             this.BackColor = Color.FromArgb(40, 70, 120);
-            this.ClientSize = new Size(360, 116);
+            this.ClientSize = new Size(360, 112);
             this.Text = "DocAve v5 Agent";
             Label label = new Label();
             label.Name = name;
             label.ForeColor = Color.White;
             label.Font = new Font("Arial", 9F);
             label.Location = new Point(16, 16);
-            label.Size = new Size(328, 56);
+            label.Size = new Size(328, 44);
             this.Controls.Add(label);
             return label;
         }
@@ -34,7 +34,7 @@ namespace ElbeTix
             button.Name = name;
             button.Text = text;
             button.BackColor = SystemColors.Control;
-            button.Location = new Point(x, 80);
+            button.Location = new Point(x, 62);
             button.Size = new Size(80, 26);
             button.Click += click;
             button.Click += delegate { this.Close(); };

@@ -83,8 +83,9 @@ namespace ElbeTix.Tests
             Thread ui = new Thread(() => chosen = CertificateUtil.GetLocalMachineCertificate(true, IntPtr.Zero));
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
-            Agent.WaitFor(() => Application.OpenForms.Count > 0 && Application.OpenForms[0].Visible, "the window");
-            Form form = Application.OpenForms[0];
+            Func<Form> shown = () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible);
+            Agent.WaitFor(() => shown() != null, "the window");
+            Form form = shown();
             form.Invoke((Action)(() => answer(form)));
             Assert.True(ui.Join(10000));
             return chosen;
