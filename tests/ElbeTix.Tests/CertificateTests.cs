@@ -9,6 +9,8 @@ namespace ElbeTix.Tests
 {
     public class CertificateTests
     {
+        // Each trusted subject is new to the process, since Mono's TLS library keeps the trusted
+        // certificates it has looked up by subject.
         private static readonly string Machine = "/CN=" + Environment.MachineName.ToLower();
 
         [Fact]
@@ -16,10 +18,10 @@ namespace ElbeTix.Tests
         {
             using (Certificates certificates = new Certificates())
             {
-                string web = certificates.Make("web", Machine, "extendedKeyUsage=serverAuth");
-                string plain = certificates.Make("plain", Machine);
+                string web = certificates.Make("web", Machine + "/O=web", "extendedKeyUsage=serverAuth");
+                string plain = certificates.Make("plain", Machine + "/O=plain");
                 string other = certificates.Make("other", "/CN=other.example", "extendedKeyUsage=serverAuth");
-                string untrusted = certificates.Make("untrusted", Machine, "extendedKeyUsage=serverAuth");
+                string untrusted = certificates.Make("untrusted", Machine + "/O=untrusted", "extendedKeyUsage=serverAuth");
                 foreach (string pfx in new[] { web, plain, other, untrusted })
                 {
                     certificates.Store(pfx);
@@ -39,7 +41,7 @@ namespace ElbeTix.Tests
         {
             using (Certificates certificates = new Certificates())
             {
-                string web = certificates.Make("web", Machine, "extendedKeyUsage=serverAuth");
+                string web = certificates.Make("chosen", Machine + "/O=chosen", "extendedKeyUsage=serverAuth");
                 Assert.Null(Choose(form => form.Controls.OfType<Button>().Single().PerformClick()));
                 certificates.Store(web);
                 certificates.Trust(web);

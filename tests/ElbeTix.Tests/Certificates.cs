@@ -47,13 +47,7 @@ namespace ElbeTix.Tests
         public void Trust(string pfx)
         {
             string pem = Path.ChangeExtension(pfx, ".pem");
-            string hash = TrustFolder + Agent.Run("openssl", "x509 -hash -noout -in " + pem, null).Trim() + ".";
-            int index = 0;
-            while (File.Exists(hash + index))
-            {
-                index++;
-            }
-            string file = hash + index;
+            string file = TrustFolder + Agent.Run("openssl", "x509 -hash -noout -in " + pem, null).Trim() + ".0";
             Directory.CreateDirectory(TrustFolder);
             File.Copy(pem, file, true);
             trusted.Add(file);
