@@ -47,13 +47,7 @@ namespace ElbeTix
         /// </summary>
         public static bool CheckRBSRegist(AveLogger el)
         {
-            RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\ralmeno\DocAve5\RBSProvider");
-            if (key == null)
-            {
-                return false;
-            }
-            key.Close();
-            return true;
+            return JudgeHasProduct("ralmeno", @"DocAve5\RBSProvider", el);
         }
 
         public static string HasSharepoint(AveLogger el)
