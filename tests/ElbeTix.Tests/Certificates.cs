@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
 namespace ElbeTix.Tests
@@ -25,9 +26,17 @@ namespace ElbeTix.Tests
         public string Make(string name, string subject, string extension = null)
         {
             string file = Agent.Root + "/" + name;
-            Agent.Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 30 -subj " + subject + (extension == null ? "" : " -addext " + extension)
-                + " -keyout " + file + ".key -out " + file + ".pem", null);
-            Agent.Run("openssl", "pkcs12 -export -legacy -in " + file + ".pem -inkey " + file + ".key -out " + file + ".pfx -passout pass:" + Password, null);
+            RSAParameters key;
+            do
+            {
+                Agent.Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 30 -subj " + subject + (extension == null ? "" : " -addext " + extension)
+                    + " -keyout " + file + ".key -out " + file + ".pem", null);
+                Agent.Run("openssl", "pkcs12 -export -legacy -in " + file + ".pem -inkey " + file + ".key -out " + file + ".pfx -passout pass:" + Password, null);
+                key = ((RSA)new X509Certificate2(file + ".pfx", Password, X509KeyStorageFlags.Exportable).PrivateKey).ExportParameters(true);
+            }
+            // Mono at times loses a private key whose private exponent is shorter than the modulus
+            // (about one OpenSSL 3 key in twenty), in the machine store and in an exported .pfx.
+            while (key.D[0] == 0 || key.D.Length < key.Modulus.Length);
             Agent.Run("openssl", "x509 -in " + file + ".pem -outform der -out " + file + ".cer", null);
             return file + ".pfx";
         }
