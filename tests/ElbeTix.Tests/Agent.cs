@@ -72,6 +72,7 @@ unsigned DllUnregisterServer(void) { return log_call(""DllUnregisterServer""); }
         {
             // The program's state is static, as in a process that uninstalls once.
             typeof(AgentUninstall).GetField("done", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            AgentUninstall.myEventWaitHandle.Reset();
             foreach (FieldInfo flag in typeof(AgentUninstall).GetFields(BindingFlags.Static | BindingFlags.Public).Where(f => f.FieldType == typeof(bool)))
             {
                 flag.SetValue(null, false);
