@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
@@ -34,9 +35,9 @@ namespace ElbeTix.Tests
                 Agent.Run("openssl", "pkcs12 -export -legacy -in " + file + ".pem -inkey " + file + ".key -out " + file + ".pfx -passout pass:" + Password, null);
                 key = ((RSA)new X509Certificate2(file + ".pfx", Password, X509KeyStorageFlags.Exportable).PrivateKey).ExportParameters(true);
             }
-            // Mono at times loses a private key whose private exponent is shorter than the modulus
-            // (about one OpenSSL 3 key in twenty), in the machine store and in an exported .pfx.
-            while (key.D[0] == 0 || key.D.Length < key.Modulus.Length);
+            // Mono at times loses a private key one of whose numbers is shorter than its full
+            // length (about one OpenSSL 3 key in twenty), in the machine store and in an exported .pfx.
+            while (new[] { key.D, key.DP, key.DQ, key.InverseQ }.Any(part => part[0] == 0));
             Agent.Run("openssl", "x509 -in " + file + ".pem -outform der -out " + file + ".cer", null);
             return file + ".pfx";
         }
