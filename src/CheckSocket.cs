@@ -100,7 +100,7 @@ namespace ElbeTix
                 {
                     sslStream.AuthenticateAsClient("DocAve",
                         new X509CertificateCollection(new X509Certificate[] { cert }),
-                        SslProtocols.Default, false);
+                        SslProtocols.Tls12, false);
 
                     if (type == MessageCheckType.Default)
                     {
@@ -156,7 +156,7 @@ namespace ElbeTix
                 try
                 {
                     sslStream.AuthenticateAsClient("DocAve", certCollection,
-                        SslProtocols.Default, false);
+                        SslProtocols.Tls12, false);
 
                     if (type == MessageCheckType.Default)
                     {

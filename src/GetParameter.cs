@@ -254,7 +254,7 @@ namespace ElbeTix
             {
                 // Writes back whatever doc currently holds, normally the tree loaded by
                 // Readdocave. Failures go to the event log, not to the caller.
-                doc.Save(path + @"data\VCEnv.cfg");
+                doc.Save(path + @"\data\VCEnv.cfg");
             }
             catch (Exception exception)
             {
@@ -446,7 +446,7 @@ namespace ElbeTix
                     buffer[1] = 0;
                     int num2 = s.Length;
                     buffer[4] = (byte)((num2 >> 0x18) & 0xff);
-                    buffer[5] = (byte)((num2 >> 0x1a) & 0xff);
+                    buffer[5] = (byte)((num2 >> 0x10) & 0xff);
                     buffer[6] = (byte)((num2 >> 8) & 0xff);
                     // For example, a 300-character body (0x12C) puts 0x01 in byte 6 and 0x2C in
                     // byte 7.

@@ -16,6 +16,7 @@ namespace ElbeTix
             RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider();
             Byte[] randomBytes = new Byte[num];
             rng.GetBytes(randomBytes);
+            rng.Dispose();
             Byte[] byteArray = new Byte[num];
             for (int i = 0; i < num; i++)
             {

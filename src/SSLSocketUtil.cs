@@ -40,7 +40,7 @@ namespace ElbeTix
                     sslStream = new SslStream(new NetworkStream(socket), false,
                         ValidateServerCertificate);
                     sslStream.AuthenticateAsClient("DocAve", new X509CertificateCollection(new X509Certificate[] { cert }),
-                        SslProtocols.Default, false);
+                        SslProtocols.Tls12, false);
 
                     sslStream.Write(header);
                     sslStream.Write(message);

@@ -26,11 +26,16 @@ namespace ElbeTix
             Socket socket = ConnectServer(host, port);
           
             X509Certificate2 cert =new X509Certificate2(certPath, certPassword);
+            // The manager may present the DocAve certificate the agent holds, which no authority signs.
             SslStream sslStream = new SslStream(new NetworkStream(socket), false,
-                new RemoteCertificateValidationCallback(ValidateServerCertificate), null);
+                delegate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+                {
+                    return ValidateServerCertificate(sender, certificate, chain, sslPolicyErrors)
+                        || (certificate != null && certificate.GetCertHashString() == cert.GetCertHashString());
+                }, null);
             sslStream.AuthenticateAsClient("DocAve", 
                 new X509CertificateCollection(new X509Certificate[]{cert}),
-                SslProtocols.Default, false);
+                SslProtocols.Tls12, false);
             
             return sslStream;
         }
@@ -52,7 +57,7 @@ namespace ElbeTix
 
             SslStream sslStream = new SslStream(new NetworkStream(socket), false,
                 new RemoteCertificateValidationCallback(ValidateServerCertificate));
-            sslStream.AuthenticateAsClient("DocAve", certCollection, SslProtocols.Default, false);
+            sslStream.AuthenticateAsClient(host, certCollection, SslProtocols.Tls12, false);
 
             return sslStream;
         }
@@ -96,7 +101,7 @@ namespace ElbeTix
                X509Chain chain,
                SslPolicyErrors sslPolicyErrors)
         {
-            return true;
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
     }
 }

@@ -18,8 +18,8 @@ namespace ElbeTix.Tests
         private const string Notice = "<Request type=\"68\" ><AgentInfo host=\"agent1\" hostFullName=\"agent1.example\" agentName=\"agent1\" agentAddress=\"agent1.example\" version=\"1.0.0.0\" port=\"10103\" type=\"0\" IsRemoveData=\"1\" /></Request>";
 
         /// <summary>
-        /// A manager on this machine, plain or with TLS, that records each request body and answers
-        /// type 154 with the 0 byte; a TLS handshake sent to the plain one ends its sending side.
+        /// A manager on this machine, plain or with TLS, that records the TLS version and each request
+        /// body and answers type 154 with the 0 byte; a TLS handshake sent to the plain one ends its sending side.
         /// </summary>
         private sealed class Manager : IDisposable
         {
@@ -59,6 +59,7 @@ namespace ElbeTix.Tests
                         SslStream ssl = new SslStream(stream, false, delegate { return true; });
                         ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12, false);
                         stream = ssl;
+                        lock (Received) Received.Add(ssl.SslProtocol.ToString());
                     }
                     byte[] header = new byte[16];
                     while (stream.Read(header, 0, 16) == 16)
@@ -99,20 +100,31 @@ namespace ElbeTix.Tests
             using (Certificates certificates = new Certificates())
             {
                 string docave = certificates.Make("docave", "/CN=DocAve");
-                string user = certificates.Make("user", "/CN=manager.example");
+                string user = certificates.Make("user", "/CN=127.0.0.1");
                 certificates.Store(user);
-                string[] servers = { null, docave, user };
-                for (int mode = 0; mode < 3; mode++)
+                certificates.Trust(user);
+                // The last manager presents a DocAve certificate that is not the agent's.
+                string[] servers = { null, docave, user, certificates.Make("stranger", "/CN=DocAve") };
+                int[] modes = { 0, 1, 2, 1 };
+                for (int i = 0; i < 4; i++)
                 {
-                    using (Manager manager = new Manager(servers[mode]))
+                    using (Manager manager = new Manager(servers[i]))
                     {
-                        XmlElement result = StartTests.Remote("<Config unregisterAgent=\"true\"/>", "Microsoft Windows Server 2003", mode, manager.Port, "", () =>
+                        XmlElement result = StartTests.Remote("<Config unregisterAgent=\"true\"/>", "Microsoft Windows Server 2003", modes[i], manager.Port, "", () =>
                         {
                             File.Copy(docave, Agent.InstallPath + "data/docave.pfx");
                             File.Copy(Path.ChangeExtension(user, ".cer"), Agent.InstallPath + "data/server.cer");
                         });
                         Assert.Equal("false", result.GetAttribute("error"));
-                        manager.WaitFor(Notice);
+                        if (i < 3)
+                        {
+                            manager.WaitFor(Notice);
+                            Assert.Equal(i > 0, manager.Received.Contains("Tls12"));
+                        }
+                        else
+                        {
+                            Assert.Empty(manager.Received);
+                        }
                     }
                 }
             }
