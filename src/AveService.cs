@@ -388,6 +388,7 @@ namespace ElbeTix
 
                 // Wait for the process to end.
                 p.WaitForExit();
+                p.Close();
             }
             catch (Exception ex)
             {
@@ -416,12 +417,13 @@ namespace ElbeTix
                 }
                 // No separator is added, so argstr must end with a space or the install path fuses
                 // into its last argument.
-                p.StartInfo.Arguments = argstr + "\"" + GetParameter.installpath()+"\"";
+                p.StartInfo.Arguments = argstr + QuoteArgument(GetParameter.installpath());
                 p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 p.Start();
 
                 // Wait for the process to end.
                 p.WaitForExit();
+                p.Close();
             }
             catch (Exception ex)
             {
@@ -445,6 +447,7 @@ namespace ElbeTix
 
                 // Wait for the process to end.
                 p.WaitForExit();
+                p.Close();
             }
             catch (Exception ex)
             {

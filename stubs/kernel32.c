@@ -7,11 +7,13 @@
 #include <string.h>
 #include <unistd.h>
 
-/* The ten 32-bit fields DllRegister's SYSTEM_INFO holds; no more than these are written. */
+/* Windows' SYSTEM_INFO: the two addresses and the processor mask are pointer-sized. */
 typedef struct {
-    uint32_t dwOemId, dwPageSize, lpMinimumApplicationAddress, lpMaximumApplicationAddress,
-        dwActiveProcessorMask, dwNumberOfProcessors, dwProcessorType, dwAllocationGranularity,
-        dwProcessorLevel, dwProcessorRevision;
+    uint32_t dwOemId, dwPageSize;
+    void *lpMinimumApplicationAddress, *lpMaximumApplicationAddress;
+    uintptr_t dwActiveProcessorMask;
+    uint32_t dwNumberOfProcessors, dwProcessorType, dwAllocationGranularity;
+    uint16_t wProcessorLevel, wProcessorRevision;
 } SYSTEM_INFO;
 
 void GetSystemInfo(SYSTEM_INFO *info)

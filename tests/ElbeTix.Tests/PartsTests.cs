@@ -19,10 +19,15 @@ namespace ElbeTix.Tests
         [Fact]
         public void AgentConfigFilesReadChangeAndSave()
         {
-            XmlNode config = GetParameter.Readdocave();
-            config.Attributes["port"].Value = "2001";
-            GetParameter.docsave(new EventLog("Ralmeno", ".", "Tests"));
-            Assert.Equal("2001", GetParameter.Readdocave().Attributes["port"].Value);
+            // The install path as the registry gives it, with or without its closing separator.
+            foreach (string path in new[] { Agent.InstallPath.TrimEnd('/'), Agent.InstallPath })
+            {
+                GetParameter.path = path;
+                XmlNode config = GetParameter.Readdocave();
+                config.Attributes["port"].Value = path.Length.ToString();
+                GetParameter.docsave(new EventLog("Ralmeno", ".", "Tests"));
+                Assert.Equal(path.Length.ToString(), GetParameter.Readdocave().Attributes["port"].Value);
+            }
 
             GetParameter.ReadTomcatXml().SetAttribute("port", "9005");
             GetParameter.doctomcatsave();
@@ -115,10 +120,13 @@ namespace ElbeTix.Tests
         {
             AveService.UninstallSiteBin(Agent.InstallPath.TrimEnd('/') + "\\", "-UninstallSiteBin", AgentUninstall.myLog);
             AveService.RBSInstall("PackageUninstall \"a b\"", AgentUninstall.myLog);
+            Registry.LocalMachine.OpenSubKey(Agent.ProductKey, true).SetValue("path", Agent.InstallPath.TrimEnd('/') + "\\");
+            AveService.BlobCom("uninstall ", AgentUninstall.myLog);
             Assert.Equal(new[]
             {
                 Agent.InstallPath.TrimEnd('/') + "/bin/DocAveSiteBinSetting.exe \"" + Agent.InstallPath.TrimEnd('/') + "\" \"-UninstallSiteBin\"",
                 Agent.InstallPath + "bin/DocAve.SP2010.Storage.RBSInstall.exe \"PackageUninstall\" \"a b\"",
+                Agent.InstallPath + "bin/DocAveBlobComInstall.exe \"uninstall\" \"" + Agent.InstallPath.TrimEnd('/') + "\"",
             }, Agent.Tools());
         }
 
