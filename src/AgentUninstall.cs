@@ -1521,10 +1521,10 @@ namespace ElbeTix
 		public static string GetWebSitePhysicalPath()
 		{
 			Microsoft.Win32.RegistryKey rk = null;
+			Microsoft.Win32.RegistryKey rkWebServer = null;
 			try
 			{
 				rk = Microsoft.Win32.Registry.LocalMachine;
-				Microsoft.Win32.RegistryKey rkWebServer = null;
 				if (FlagSP10)
 				{
 					rkWebServer = rk.OpenSubKey("Software\\Microsoft\\Shared Tools\\Web Server Extensions\\14.0");
@@ -1541,6 +1541,10 @@ namespace ElbeTix
 			}
 			finally
 			{
+				if (rkWebServer != null)
+				{
+					rkWebServer.Close();
+				}
 				if (rk != null)
 				{
 					rk.Close();
@@ -1563,6 +1567,8 @@ namespace ElbeTix
 				if(!done)
 				{
 					lock(objLock)
+					{
+					try
 					{
 					#region
 					// Only SharePoint 2007 and 2010 have parts to remove. For "sp03" and "nosp"
@@ -1805,8 +1811,9 @@ namespace ElbeTix
 									RetractProcess.Start();
 									StreamReader outputReader = RetractProcess.StandardOutput;
 									StreamReader errorReader = RetractProcess.StandardError;
+									System.Threading.Tasks.Task<string> errorTextRead = errorReader.ReadToEndAsync();
 									string outputText = outputReader.ReadToEnd();
-									string errorText = errorReader.ReadToEnd();
+									string errorText = errorTextRead.Result;
 
 									if (RetractProcess!=null)
 									{
@@ -1839,8 +1846,9 @@ namespace ElbeTix
 										ProcessUninstall.Start();
 										StreamReader outputReader1 = ProcessUninstall.StandardOutput;
 										StreamReader errorReader1 = ProcessUninstall.StandardError;
+										System.Threading.Tasks.Task<string> errorText1Read = errorReader1.ReadToEndAsync();
 										string outputText1 = outputReader1.ReadToEnd();
-										string errorText1 = errorReader1.ReadToEnd();
+										string errorText1 = errorText1Read.Result;
 
 										if (outputText1!="")
 										{
@@ -1873,8 +1881,9 @@ namespace ElbeTix
 										ProcessDel.Start();
 										StreamReader outputReader2 = ProcessDel.StandardOutput;
 										StreamReader errorReader2 = ProcessDel.StandardError;
+										System.Threading.Tasks.Task<string> errorText2Read = errorReader2.ReadToEndAsync();
 										string outputText2 = outputReader2.ReadToEnd();
-										string errorText2 = errorReader2.ReadToEnd();
+										string errorText2 = errorText2Read.Result;
 
 										if (outputText2!="")
 										{
@@ -2280,10 +2289,15 @@ namespace ElbeTix
 						}
 					}
 					#endregion
-					// Pulse wakes Uninstall if it is already waiting. If Uninstall takes the lock
-					// later, it sees done and skips the wait, so either start order works.
+					}
+					finally
+					{
+					// Pulse wakes Uninstall if it is already waiting, also after an early return or
+					// a failure above. If Uninstall takes the lock later, it sees done and skips the
+					// wait, so either start order works.
 					done=true;
 					Monitor.Pulse(objLock); 
+					}
 					}
 				}
 				#endregion
@@ -2365,7 +2379,7 @@ namespace ElbeTix
 		}
 
 		/// <summary>
-		/// Same confirmation pattern, with UninstallWsp set to match the answer.
+		/// Same confirmation pattern, with UninstallWsp set to match the answer and cleared with the box.
 		/// </summary>
 		private void RemoveArchive_CheckedChanged(object sender, EventArgs e)
 		{
@@ -2382,6 +2396,10 @@ namespace ElbeTix
 					return;
 				}
 				RemoveArchive.Checked = false;
+				UninstallWsp = false;
+			}
+			else
+			{
 				UninstallWsp = false;
 			}
 		} 

@@ -42,6 +42,7 @@ namespace ElbeTix
         {
             if ((e.Button & MouseButtons.Left) != MouseButtons.Left)
             {
+                base.OnMouseDown(e);
                 return; // Only change image for left button
             }
 
@@ -78,7 +79,7 @@ namespace ElbeTix
             int index = (int)state;
             if (!this.Enabled)
             {
-                index = 4;
+                index = 3;
             }
 
             if (this.CheckState == CheckState.Checked)

@@ -9,6 +9,7 @@ using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.ServiceProcess;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
 using Microsoft.Win32;
@@ -225,10 +226,11 @@ namespace ElbeTix
         public static string GetWebSitePhysicalPath()
         {
             RegistryKey hklm = null;
+            RegistryKey rk = null;
             try
             {
                 hklm = Registry.LocalMachine;
-                RegistryKey rk = hklm.OpenSubKey("Software\\Microsoft\\Shared Tools\\Web Server Extensions\\12.0");
+                rk = hklm.OpenSubKey("Software\\Microsoft\\Shared Tools\\Web Server Extensions\\12.0");
                 // A missing key or value raises NullReferenceException, which becomes a null
                 // return. Callers treat null as no SharePoint 2007 web server extensions.
                 return rk.GetValue("Location").ToString();
@@ -239,6 +241,10 @@ namespace ElbeTix
             }
             finally
             {
+                if (rk != null)
+                {
+                    rk.Close();
+                }
                 if (hklm != null)
                 {
                     hklm.Close();
@@ -279,7 +285,9 @@ namespace ElbeTix
                     procRetract.StartInfo.CreateNoWindow = true;
                     procRetract.Start();
                     // Waits without a timeout, so a script that never ends blocks the whole
-                    // uninstall. Retract runs to completion before the upgrade script starts.
+                    // uninstall. Retract runs to completion before the upgrade script starts. Its
+                    // error output is drained, so a full pipe cannot stop it.
+                    procRetract.StandardError.ReadToEnd();
                     procRetract.WaitForExit();
                     procRetract.Dispose();
 
@@ -291,6 +299,7 @@ namespace ElbeTix
                     cmd.StartInfo.CreateNoWindow = true;
                     cmd.Start();
 
+                    cmd.StandardError.ReadToEnd();
                     cmd.WaitForExit();
                     cmd.Dispose();
                 }
@@ -346,9 +355,11 @@ namespace ElbeTix
                     StreamReader Error_output = p.StandardError;
 
                     // Both streams are read to the end before WaitForExit, so output is collected
-                    // before the process is released.
+                    // before the process is released. The error output is read alongside, so
+                    // neither pipe can fill while the other is read.
+                    Task<string> Error_read = Error_output.ReadToEndAsync();
                     string output_string = (string)output.ReadToEnd();
-                    string Error_string = (string)Error_output.ReadToEnd();
+                    string Error_string = Error_read.Result;
 
                     if (p != null)
                     {
@@ -378,8 +389,9 @@ namespace ElbeTix
                         StreamReader readerOutput = r.StandardOutput;
                         StreamReader readerErrOutput = r.StandardError;
 
+                        Task<string> errRead = readerErrOutput.ReadToEndAsync();
                         string outString = (string)readerOutput.ReadToEnd();
-                        string errString = (string)readerErrOutput.ReadToEnd();
+                        string errString = errRead.Result;
 
                         if (outString != "")
                         {
@@ -411,8 +423,9 @@ namespace ElbeTix
                     StreamReader output1 = p1.StandardOutput;
                     StreamReader Error_output1 = p1.StandardError;
 
+                    Task<string> Error_read11 = Error_output1.ReadToEndAsync();
                     string output_string11 = (string)output1.ReadToEnd();
-                    string Error_string11 = (string)Error_output1.ReadToEnd();
+                    string Error_string11 = Error_read11.Result;
 
                     if (output_string11 != "")
                     {
@@ -634,15 +647,15 @@ namespace ElbeTix
 
                     #region Unload BlobCom
                     mylog.WriteEntry("Start to uninstall BlobCom...");
-                    // The BlobCom uninstaller runs only when JudgeHasProduct reports false for the
-                    // BlobCom entry.
-                    if (!AveAgentCheck.JudgeHasProduct("ralmeno", "DocAveBlobCom", AgentUninstall.myLog))
+                    // The BlobCom uninstaller runs only when JudgeHasProduct reports the BlobCom
+                    // entry present.
+                    if (AveAgentCheck.JudgeHasProduct("ralmeno", "DocAveBlobCom", AgentUninstall.myLog))
                     {
                         try
                         {
                             Process blobCom = new Process();
                             blobCom.StartInfo.FileName = GetParameter.installpath() + "bin\\DocAveBlobComInstall.exe";
-                            blobCom.StartInfo.Arguments = "uninstall \"" + GetParameter.installpath() + "\"";
+                            blobCom.StartInfo.Arguments = "uninstall \"" + GetParameter.installpath().TrimEnd('\\') + "\"";
                             blobCom.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                             blobCom.Start();
                             blobCom.WaitForExit();
@@ -851,6 +864,7 @@ namespace ElbeTix
                         filecollection.Add(temp);
 
                     }
+                    sr.Close();
                 }
 
             }
@@ -955,6 +969,10 @@ namespace ElbeTix
         {
             // Each call overwrites errMessage, so only the most recent error survives. The file is
             // saved at once so the error is on disk even if a later step fails.
+            if (xDoc.DocumentElement == null)
+            {
+                xDoc.LoadXml("<RemoteInstall error=\"false\" errMessage=\"\"/>");
+            }
             XmlElement xe = xDoc.DocumentElement;
             xe.SetAttribute("error", "true");
             xe.SetAttribute("errMessage", errorMsg);

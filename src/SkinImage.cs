@@ -11,8 +11,8 @@ namespace ElbeTix
     public class SkinImage : Component
     {
         /// <summary>
-        /// Check-box frames: Normal, MouseOver, MouseDown, then the same from index 4 for
-        /// disabled, checked (+4) and indeterminate (+8).
+        /// Check-box frames: Normal, MouseOver, MouseDown and disabled (3), then the same for
+        /// checked (+4) and indeterminate (+8).
         /// </summary>
         public static ImageObject checkbox = new ImageObject("ElbeTix.Images.checkbox.png", 13, Rectangle.Empty);
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 
 namespace ElbeTix.Tests
@@ -31,6 +32,7 @@ namespace ElbeTix.Tests
                 Assert.Equal("The solutions will be removed from the entire farm. Do you want to remove them?", Wizard.Answer<YNForm>("buttonYes"));
                 Agent.WaitFor(() => AgentUninstall.UninstallWsp, "UninstallWsp");
                 wizard.Check("RemoveArchive", false);
+                Agent.WaitFor(() => !AgentUninstall.UninstallWsp, "UninstallWsp to clear with the box");
                 wizard.Check("RemoveArchive", true);
                 Wizard.Answer<YNForm>("buttonNo");
                 Agent.WaitFor(() => !AgentUninstall.UninstallWsp && !wizard.Control<CheckBox>("RemoveArchive").Checked, "UninstallWsp to clear");
@@ -50,6 +52,8 @@ namespace ElbeTix.Tests
                 Label step = wizard.Control<Label>("panelInst_LB_DeleteFileName");
                 List<string> shown = new List<string>();
                 wizard.Get(() => { step.TextChanged += delegate { shown.Add(step.Text); }; return 0; });
+                // SharePoint 2007 was found at the start; its Location can no longer be read.
+                Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Shared Tools\Web Server Extensions\12.0", true).DeleteValue("Location");
                 wizard.Click("buttonNext");
                 Agent.WaitFor(() => wizard.Control<Panel>("panelInst").Visible, "the progress page");
                 Assert.False(wizard.Control<Panel>("panelWelcome").Visible);
@@ -141,6 +145,18 @@ namespace ElbeTix.Tests
                 Assert.NotNull(SkinImage.checkbox.img);
                 Assert.Contains(Enumerable.Range(0, 16).SelectMany(x => Enumerable.Range(0, box.Height).Select(y => new Point(x, y))),
                     p => unchecked_.GetPixel(p.X, p.Y) != checked_.GetPixel(p.X, p.Y));
+
+                // A strip whose frame i is red i * 16 tells which frame a disabled box draws.
+                Bitmap strip = new Bitmap(13 * 13, 13), skin = SkinImage.checkbox.img;
+                using (Graphics g = Graphics.FromImage(strip))
+                {
+                    for (int i = 0; i < 13; i++) g.FillRectangle(new SolidBrush(Color.FromArgb(i * 16, 0, 0)), i * 13, 0, 13, 13);
+                }
+                SkinImage.checkbox.img = strip;
+                wizard.Get(() => box.Enabled = false);
+                int middle = SystemInformation.MenuCheckSize.Width / 2;
+                Assert.Equal(new[] { 3 * 16, 7 * 16 }, new[] { false, true }.Select(check => (int)paint(check).GetPixel(middle, box.Height / 2).R).ToArray());
+                SkinImage.checkbox.img = skin;
             }
         }
     }
