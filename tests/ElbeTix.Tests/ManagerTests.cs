@@ -18,8 +18,9 @@ namespace ElbeTix.Tests
         private const string Notice = "<Request type=\"68\" ><AgentInfo host=\"agent1\" hostFullName=\"agent1.example\" agentName=\"agent1\" agentAddress=\"agent1.example\" version=\"1.0.0.0\" port=\"10103\" type=\"0\" IsRemoveData=\"1\" /></Request>";
 
         /// <summary>
-        /// A manager on this machine, plain or with TLS, that records the TLS version and each request
-        /// body and answers type 154 with the 0 byte; a TLS handshake sent to the plain one ends its sending side.
+        /// A manager on this machine, plain or with TLS, that records the TLS version and each
+        /// request body and answers type 154 with the 0 byte; a TLS handshake sent to the plain one
+        /// ends its sending side.
         /// </summary>
         private sealed class Manager : IDisposable
         {
