@@ -22,7 +22,7 @@ namespace ElbeTix
         /// it. For example, C:\Ave\ becomes "C:\Ave". A null value becomes an empty quoted
         /// argument.
         /// </summary>
-        private static string QuoteArgument(string value)
+        internal static string QuoteArgument(string value)
         {
             if (value == null)
             {

@@ -655,7 +655,7 @@ namespace ElbeTix
                         {
                             Process blobCom = new Process();
                             blobCom.StartInfo.FileName = GetParameter.installpath() + "bin\\DocAveBlobComInstall.exe";
-                            blobCom.StartInfo.Arguments = "uninstall \"" + GetParameter.installpath().TrimEnd('\\') + "\"";
+                            blobCom.StartInfo.Arguments = "uninstall " + AveService.QuoteArgument(GetParameter.installpath());
                             blobCom.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                             blobCom.Start();
                             blobCom.WaitForExit();
