@@ -1670,8 +1670,8 @@ namespace ElbeTix
 							AveService.UninstallGACDll("log4net",GetParameter.installpath(),myLog);
 							if(FlagSP07)
 							{
-								AveService.UnistallWSP("RalmeNoSPFileConnector.wsp", GetParameter.installpath() + "\\bin\\Connector\\", UninstallWsp, myLog);
-								AveService.UnistallWSP("RalmeNoSPMediaConnector.wsp", GetParameter.installpath() + "\\bin\\Connector\\", UninstallWsp, myLog);
+								AveService.UninstallWSP("RalmeNoSPFileConnector.wsp", GetParameter.installpath() + "\\bin\\Connector\\", UninstallWsp, myLog);
+								AveService.UninstallWSP("RalmeNoSPMediaConnector.wsp", GetParameter.installpath() + "\\bin\\Connector\\", UninstallWsp, myLog);
 							}
 							if(FlagSP10)
 							{
@@ -2026,7 +2026,7 @@ namespace ElbeTix
 								SetPanelInst_LB_DeleteFileName(rm.GetString("L0027",culture));
 								if(FlagSP07)
 								{
-									AveService.UnistallWSP("ArchiveBrowser.wsp", GetParameter.installpath() + "\\bin\\SP2007Arch\\Config\\", UninstallWsp, myLog);
+									AveService.UninstallWSP("ArchiveBrowser.wsp", GetParameter.installpath() + "\\bin\\SP2007Arch\\Config\\", UninstallWsp, myLog);
 								}
 								if(FlagSP10)
 								{
@@ -2151,7 +2151,7 @@ namespace ElbeTix
 						{
 							if (FlagSP07)
 							{
-								AveService.UnistallWSP("ArchiveBrowser.wsp", GetParameter.installpath() + "\\bin\\SP2007Arch\\Config\\", UninstallWsp, myLog);
+								AveService.UninstallWSP("ArchiveBrowser.wsp", GetParameter.installpath() + "\\bin\\SP2007Arch\\Config\\", UninstallWsp, myLog);
 							}
 							if(FlagSP10)
 							{
@@ -2280,7 +2280,7 @@ namespace ElbeTix
 							}
 
 							myLog.Info("ralmeno_defineimportancyarchiver:deleted:" + UninstallWsp);
-							AveService.UnistallGlobalWSP("ralmeno_defineimportancyarchiver.wsp", GetParameter.installpath() + "\\bin\\SP2007Feature\\", UninstallWsp, myLog);
+							AveService.UninstallGlobalWSP("ralmeno_defineimportancyarchiver.wsp", GetParameter.installpath() + "\\bin\\SP2007Feature\\", UninstallWsp, myLog);
 						}
 						if (FlagSP10)
 						{

@@ -39,18 +39,18 @@ namespace ElbeTix
                 // This changes the current directory for the whole process. If the folder is
                 // missing, the exception is caught and neither retract nor delete runs.
                 Directory.SetCurrentDirectory(regPath + "\\bin\\SP2007UserClustering\\Config\\");
-                string sommonProgramFilesPath = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
+                string commonProgramFilesPath = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
                 string psstr2 = null;
                 string psFile = null;
                 // FlagSP10 selects the 14 hive tool. Every other method here always uses the 12
                 // hive.
                 if (AgentUninstall.FlagSP10)
                 {
-                    psFile = sommonProgramFilesPath + @"\Microsoft Shared\web server extensions\14\BIN\STSADM.EXE";
+                    psFile = commonProgramFilesPath + @"\Microsoft Shared\web server extensions\14\BIN\STSADM.EXE";
                 }
                 else
                 {
-                    psFile = sommonProgramFilesPath + @"\Microsoft Shared\web server extensions\12\BIN\STSADM.EXE";
+                    psFile = commonProgramFilesPath + @"\Microsoft Shared\web server extensions\12\BIN\STSADM.EXE";
                 }
                 psstr2 = " -o retractsolution -local -allcontenturls -name " + QuoteArgument(WebPartName);
 
@@ -117,13 +117,13 @@ namespace ElbeTix
                
             }
         }
-        public static void UnistallWSP(string WebPartName, string regPath, bool isdelete, AveLogger el)
+        public static void UninstallWSP(string WebPartName, string regPath, bool isdelete, AveLogger el)
         {
             try
             {
                 Directory.SetCurrentDirectory(regPath);
-                string sommonProgramFilesPath = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
-                string psFile = sommonProgramFilesPath + @"\Microsoft Shared\web server extensions\12\BIN\STSADM.EXE";
+                string commonProgramFilesPath = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
+                string psFile = commonProgramFilesPath + @"\Microsoft Shared\web server extensions\12\BIN\STSADM.EXE";
                 string psstr = "-o retractsolution -local -allcontenturls -name " + QuoteArgument(WebPartName);
                 Process proc = new Process();
                 proc.StartInfo.FileName = psFile;
@@ -163,13 +163,13 @@ namespace ElbeTix
         /// <summary>
         /// uninstall global-deploy feature
         /// </summary>
-        public static void UnistallGlobalWSP(string WebPartName, string regPath, bool isdelete, AveLogger el)
+        public static void UninstallGlobalWSP(string WebPartName, string regPath, bool isdelete, AveLogger el)
         {
             try
             {
                 Directory.SetCurrentDirectory(regPath);
-                string sommonProgramFilesPath = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
-                string psFile = sommonProgramFilesPath + @"\Microsoft Shared\web server extensions\12\BIN\STSADM.EXE";
+                string commonProgramFilesPath = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
+                string psFile = commonProgramFilesPath + @"\Microsoft Shared\web server extensions\12\BIN\STSADM.EXE";
                 // There is no -allcontenturls here, because a globally deployed solution is not
                 // tied to a web application.
                 string psstr = "-o retractsolution -local -name " + QuoteArgument(WebPartName);
@@ -208,13 +208,13 @@ namespace ElbeTix
             }
             
         }
-        public static void UnistallEndUserItemRestore(string WebPartName, string regPath, AveLogger el)
+        public static void UninstallEndUserItemRestore(string WebPartName, string regPath, AveLogger el)
         {
             try
             {
                 Directory.SetCurrentDirectory(regPath);
-                string sommonProgramFilesPath = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
-                string psFile = sommonProgramFilesPath + @"\Microsoft Shared\web server extensions\12\BIN\STSADM.EXE";
+                string commonProgramFilesPath = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
+                string psFile = commonProgramFilesPath + @"\Microsoft Shared\web server extensions\12\BIN\STSADM.EXE";
                 string psstr = "-o retractsolution -local -allcontenturls -name " + QuoteArgument(WebPartName);
                 Process proc = new Process();
                 proc.StartInfo.FileName = psFile;
@@ -257,8 +257,8 @@ namespace ElbeTix
         {
             try
             {
-                AveGAC1Util a = new AveGAC1Util();
-                a.RemoveAssembly(regPath + "bin\\" + GACFileName + ".dll");
+                AveGAC1Util gacUtil = new AveGAC1Util();
+                gacUtil.RemoveAssembly(regPath + "bin\\" + GACFileName + ".dll");
                 el.Info(Form1.log.GetString("L0081", AgentUninstall.culture) + GACFileName);
             }
             catch (Exception e)
@@ -275,8 +275,8 @@ namespace ElbeTix
         {
             try
             {
-                AveGAC1Util a = new AveGAC1Util();
-                a.RemoveAssembly(regPath + GACFileName + ".dll");
+                AveGAC1Util gacUtil = new AveGAC1Util();
+                gacUtil.RemoveAssembly(regPath + GACFileName + ".dll");
                 el.Info(Form1.log.GetString("L0081", AgentUninstall.culture) + GACFileName);
             }
             catch (Exception e)
@@ -295,16 +295,14 @@ namespace ElbeTix
             string ProcID = null;
             try
             {
-                string tmpfile = path;
-
-                if (File.Exists(tmpfile))
+                if (File.Exists(path))
                 {
 
                     StreamReader tmpReader = null;
 
                     try
                     {
-                        tmpReader = new StreamReader(tmpfile, Encoding.UTF8);
+                        tmpReader = new StreamReader(path, Encoding.UTF8);
                         // ReadLine gives null on an empty file. Read errors are swallowed and also
                         // leave null.
                         ProcID = tmpReader.ReadLine();
@@ -337,16 +335,14 @@ namespace ElbeTix
             string ProcID = null;
             try
             {
-                string tmpfile = path;
-
-                if (File.Exists(tmpfile))
+                if (File.Exists(path))
                 {
 
                     StreamReader tmpReader = null;
 
                     try
                     {
-                        tmpReader = new StreamReader(tmpfile, Encoding.UTF8);
+                        tmpReader = new StreamReader(path, Encoding.UTF8);
                         ProcID = tmpReader.ReadLine();
                     }
                     catch

@@ -539,7 +539,7 @@ namespace ElbeTix
                             File.Delete(wspath + @"TEMPLATE\IMAGES" + filename.Substring(name));
                         }
                         #endregion Revert file Changed By Archiver
-                        AveService.UnistallWSP("ArchiveBrowser.wsp", GetParameter.installpath() + "\\bin\\SP2007Arch\\Config\\", true, AgentUninstall.myLog);
+                        AveService.UninstallWSP("ArchiveBrowser.wsp", GetParameter.installpath() + "\\bin\\SP2007Arch\\Config\\", true, AgentUninstall.myLog);
                     
                         #region Unload WebPart
                         try
@@ -715,10 +715,10 @@ namespace ElbeTix
 
                     }
                     //Unload Endusr and Connector
-                    AveService.UnistallEndUserItemRestore("DocAveEndUserItemRestore.wsp", GetParameter.installpath() + "\\bin\\DeploymentFiles\\", AgentUninstall.myLog);
-                    AveService.UnistallWSP("RalmeNoSPFileConnector.wsp", GetParameter.installpath() + "\\bin\\Connector\\", true, AgentUninstall.myLog);
-                    AveService.UnistallWSP("RalmeNoSPMediaConnector.wsp", GetParameter.installpath() + "\\bin\\Connector\\", true, AgentUninstall.myLog);
-                    AveService.UnistallWSP("ralmeno_defineimportancyarchiver.wsp", GetParameter.installpath() + "\\bin\\SP2007Feature\\", true, AgentUninstall.myLog);
+                    AveService.UninstallEndUserItemRestore("DocAveEndUserItemRestore.wsp", GetParameter.installpath() + "\\bin\\DeploymentFiles\\", AgentUninstall.myLog);
+                    AveService.UninstallWSP("RalmeNoSPFileConnector.wsp", GetParameter.installpath() + "\\bin\\Connector\\", true, AgentUninstall.myLog);
+                    AveService.UninstallWSP("RalmeNoSPMediaConnector.wsp", GetParameter.installpath() + "\\bin\\Connector\\", true, AgentUninstall.myLog);
+                    AveService.UninstallWSP("ralmeno_defineimportancyarchiver.wsp", GetParameter.installpath() + "\\bin\\SP2007Feature\\", true, AgentUninstall.myLog);
                 }
             }
         }
