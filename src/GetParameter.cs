@@ -52,12 +52,12 @@ namespace ElbeTix
                 RegistryKey localMachine = Registry.LocalMachine;
                 // The key is opened for writing, so a process without write access gets an
                 // exception here and the method reports false.
-                RegistryKey key2 = localMachine.OpenSubKey(@"Software\ralmeno\DocAve5\", true);
-                if (key2 != null)
+                RegistryKey key = localMachine.OpenSubKey(@"Software\ralmeno\DocAve5\", true);
+                if (key != null)
                 {
-                    foreach (string str in key2.GetSubKeyNames())
+                    foreach (string name in key.GetSubKeyNames())
                     {
-                        if (str == "ArchAudit")
+                        if (name == "ArchAudit")
                         {
                             return true;
                         }
@@ -110,8 +110,7 @@ namespace ElbeTix
             try
             {
                 string environmentVariable = Environment.GetEnvironmentVariable("CommonProgramFiles");
-                string str2 = string.Empty;
-                str2 = " -o copyappbincontent";
+                string arguments = " -o copyappbincontent";
                 ProcessStartInfo info = new ProcessStartInfo();
                 // FlagSP10 selects the hive 14 tools folder; otherwise hive 12 is used.
                 if (AgentUninstall.FlagSP10)
@@ -126,13 +125,12 @@ namespace ElbeTix
                 // No folder is given, so with UseShellExecute false stsadm.exe is found through
                 // the current directory set above.
                 info.FileName = "stsadm.exe";
-                info.Arguments = str2;
+                info.Arguments = arguments;
                 info.RedirectStandardOutput = true;
                 info.RedirectStandardError = true;
                 info.RedirectStandardInput = true;
                 info.UseShellExecute = false;
-                Process process = null;
-                process = Process.Start(info);
+                Process process = Process.Start(info);
                 process.WaitForExit();
                 process.Close();
             }
@@ -149,9 +147,8 @@ namespace ElbeTix
                 string environmentVariable = Environment.GetEnvironmentVariable("CommonProgramFiles");
                 // stsadm takes -filename relative to SharePoint's FEATURES folder, not to the
                 // working directory.
-                string str3 = @"AveUpload\Feature.xml";
-                string str4 = string.Empty;
-                str4 = " -o uninstallfeature -filename " + str3;
+                string featureFile = @"AveUpload\Feature.xml";
+                string arguments = " -o uninstallfeature -filename " + featureFile;
                 ProcessStartInfo info = new ProcessStartInfo();
                 if (AgentUninstall.FlagSP10)
                 {
@@ -163,13 +160,12 @@ namespace ElbeTix
                 }
                 info.CreateNoWindow = true;
                 info.FileName = "stsadm.exe";
-                info.Arguments = str4;
+                info.Arguments = arguments;
                 info.RedirectStandardOutput = true;
                 info.RedirectStandardError = true;
                 info.RedirectStandardInput = true;
                 info.UseShellExecute = false;
-                Process process = null;
-                process = Process.Start(info);
+                Process process = Process.Start(info);
                 if (process == null)
                 {
                     AgentUninstall.myLog.Info(Form1.log.GetString("L0066", AgentUninstall.culture));
@@ -207,20 +203,20 @@ namespace ElbeTix
         /// </summary>
         public static string installpath()
         {
-            string str = "";
+            string installPath = "";
             try
             {
                 RegistryKey localMachine = Registry.LocalMachine;
-                RegistryKey key2 = localMachine.OpenSubKey(@"Software\ralmeno\DocAve5");
-                if (key2 != null)
+                RegistryKey key = localMachine.OpenSubKey(@"Software\ralmeno\DocAve5");
+                if (key != null)
                 {
-                    str = key2.GetValue("path").ToString();
+                    installPath = key.GetValue("path").ToString();
                 }
             }
             catch (Exception)
             {
             }
-            return str;
+            return installPath;
         }
 
         /// <summary>
@@ -274,20 +270,19 @@ namespace ElbeTix
             StringBuilder builder = new StringBuilder();
             try
             {
-                byte[] buffer;
                 System.Security.Cryptography.DESCryptoServiceProvider provider = new System.Security.Cryptography.DESCryptoServiceProvider();
                 // Encoding.Default is the machine's ANSI code page, so the same text can encrypt
                 // differently on machines with different code pages.
-                buffer = Encoding.Default.GetBytes(pToEncrypt);
+                byte[] buffer = Encoding.Default.GetBytes(pToEncrypt);
                 provider.Key = Encoding.ASCII.GetBytes(sKey);
                 provider.IV = Encoding.ASCII.GetBytes(sKey);
-                MemoryStream stream = new MemoryStream();
-                System.Security.Cryptography.CryptoStream stream2 = new System.Security.Cryptography.CryptoStream(stream, provider.CreateEncryptor(), System.Security.Cryptography.CryptoStreamMode.Write);
-                stream2.Write(buffer, 0, buffer.Length);
-                stream2.FlushFinalBlock();
-                foreach (byte num in stream.ToArray())
+                MemoryStream memoryStream = new MemoryStream();
+                System.Security.Cryptography.CryptoStream cryptoStream = new System.Security.Cryptography.CryptoStream(memoryStream, provider.CreateEncryptor(), System.Security.Cryptography.CryptoStreamMode.Write);
+                cryptoStream.Write(buffer, 0, buffer.Length);
+                cryptoStream.FlushFinalBlock();
+                foreach (byte b in memoryStream.ToArray())
                 {
-                    builder.AppendFormat("{0:X2}", num);
+                    builder.AppendFormat("{0:X2}", b);
                 }
             }
             catch (Exception)
@@ -300,15 +295,15 @@ namespace ElbeTix
         {
             try
             {
-                Thread.Sleep(0x3e8);
+                Thread.Sleep(1000);
                 RegistryKey localMachine = Registry.LocalMachine;
-                RegistryKey key2 = localMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Eventlog\RalmeNo", true);
+                RegistryKey key = localMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Eventlog\RalmeNo", true);
                 // Retention 0 lets the log overwrite old events as needed. MaxSize 0x400000 is
                 // 4,194,304 bytes (4 MB). If the log key is missing, the SetValue call throws and
                 // the error is ignored.
-                key2.SetValue("Retention", 0);
-                key2.SetValue("MaxSize", 0x400000);
-                key2.Close();
+                key.SetValue("Retention", 0);
+                key.SetValue("MaxSize", 0x400000);
+                key.Close();
                 localMachine.Close();
             }
             catch
@@ -361,8 +356,7 @@ namespace ElbeTix
             resource[0].lpProvider = null;
             // Prints the fields through NETRESOURCEW.ToString; null fields show as empty text.
             Console.WriteLine(resource[0]);
-            int num = WNetAddConnection2W(resource, password, username, dwFlags);
-            return num;
+            return WNetAddConnection2W(resource, password, username, dwFlags);
         }
 
         /// <summary>
@@ -374,7 +368,7 @@ namespace ElbeTix
             // This default is reported when version.txt is missing or unreadable. For an empty
             // file ReadLine returns null, and concatenation turns that into an empty version
             // attribute.
-            string str2 = "1.0.0.0";
+            string version = "1.0.0.0";
             StreamReader reader;
             try
             {
@@ -384,7 +378,7 @@ namespace ElbeTix
                     try
                     {
                         reader = new StreamReader(path + @"\data\version.txt", Encoding.UTF8);
-                        str2 = reader.ReadLine();
+                        version = reader.ReadLine();
                     }
                     catch
                     {
@@ -403,65 +397,65 @@ namespace ElbeTix
             }
             // Values are inserted without XML escaping, so none of them may contain a double
             // quote, < or &.
-            string s = "<Request type=\"68\" ><AgentInfo host=\"" + hostname + "\" hostFullName=\"" + fullhostname + "\" agentName=\"" + hostname + "\" agentAddress=\"" + fullhostname + "\" version=\"" + str2 + "\" port=\"" + clientport07 + "\" type=\"" + type + "\" IsRemoveData=\"" + IsRemove + "\" /></Request>";
+            string request = "<Request type=\"68\" ><AgentInfo host=\"" + hostname + "\" hostFullName=\"" + fullhostname + "\" agentName=\"" + hostname + "\" agentAddress=\"" + fullhostname + "\" version=\"" + version + "\" port=\"" + clientport07 + "\" type=\"" + type + "\" IsRemoveData=\"" + IsRemove + "\" /></Request>";
             // Only failures in the outer try, such as connecting or a bad port, are retried, each
             // after a 1 s pause. Once connected, a failed write is logged and the loop still ends.
-            int num = 3;
-            while (num > 0)
+            int tries = 3;
+            while (tries > 0)
             {
-                num--;
+                tries--;
                 try
                 {
-                    SslStream stream = null;
-                    NetworkStream stream2 = null;
+                    SslStream sslStream = null;
+                    NetworkStream networkStream = null;
                     TcpClient client = null;
                     // Any other ssltype leaves both streams null. The write then throws inside the
                     // inner try, so nothing is sent and no retry follows.
                     if (ssltype == "DocAveSSL")
                     {
-                        stream = SocketUtil.GetDocAveSSL(ServerName, int.Parse(ServerPort), path + "/data/docave.pfx", "CERTIFICATE_PASSWORD_PLACEHOLDER");
+                        sslStream = SocketUtil.GetDocAveSSL(ServerName, int.Parse(ServerPort), path + "/data/docave.pfx", "CERTIFICATE_PASSWORD_PLACEHOLDER");
                         // Read timeout is 15,000 ms and write timeout 30,000 ms. The plain socket
                         // below uses the same values.
-                        stream.ReadTimeout = 0x3a98;
-                        stream.WriteTimeout = 0x7530;
+                        sslStream.ReadTimeout = 15000;
+                        sslStream.WriteTimeout = 30000;
                     }
                     else if (ssltype == "UserSSL")
                     {
-                        stream = SocketUtil.GetUserSSL(ServerName, int.Parse(ServerPort), path + "/data/server.cer");
-                        stream.ReadTimeout = 0x3a98;
-                        stream.WriteTimeout = 0x7530;
+                        sslStream = SocketUtil.GetUserSSL(ServerName, int.Parse(ServerPort), path + "/data/server.cer");
+                        sslStream.ReadTimeout = 15000;
+                        sslStream.WriteTimeout = 30000;
                     }
                     else if (ssltype == "DocAve")
                     {
                         client = new TcpClient(ServerName, int.Parse(ServerPort));
-                        client.ReceiveTimeout = 0x3a98;
-                        client.SendTimeout = 0x7530;
-                        stream2 = client.GetStream();
+                        client.ReceiveTimeout = 15000;
+                        client.SendTimeout = 30000;
+                        networkStream = client.GetStream();
                     }
                     // The buffer size counts characters, not bytes, so the body must be ASCII. A
                     // non-ASCII character needs more bytes than reserved and GetBytes throws.
                     // Bytes 2, 3 and 8 to 15 stay zero.
-                    byte[] buffer = new byte[0x10 + s.Length];
+                    byte[] buffer = new byte[16 + request.Length];
                     buffer[0] = 80;
                     buffer[1] = 0;
-                    int num2 = s.Length;
-                    buffer[4] = (byte)((num2 >> 0x18) & 0xff);
-                    buffer[5] = (byte)((num2 >> 0x10) & 0xff);
-                    buffer[6] = (byte)((num2 >> 8) & 0xff);
+                    int length = request.Length;
+                    buffer[4] = (byte)((length >> 24) & 0xff);
+                    buffer[5] = (byte)((length >> 16) & 0xff);
+                    buffer[6] = (byte)((length >> 8) & 0xff);
                     // For example, a 300-character body (0x12C) puts 0x01 in byte 6 and 0x2C in
                     // byte 7.
-                    buffer[7] = (byte)(num2 & 0xff);
-                    Encoding.UTF8.GetBytes(s, 0, s.Length, buffer, 0x10);
+                    buffer[7] = (byte)(length & 0xff);
+                    Encoding.UTF8.GetBytes(request, 0, request.Length, buffer, 16);
                     try
                     {
                         AgentUninstall.myLog.Info(Form1.log.GetString("L0068", AgentUninstall.culture));
                         if (ssltype == "DocAve")
                         {
-                            stream2.Write(buffer, 0, buffer.Length);
+                            networkStream.Write(buffer, 0, buffer.Length);
                         }
                         else
                         {
-                            stream.Write(buffer, 0, buffer.Length);
+                            sslStream.Write(buffer, 0, buffer.Length);
                         }
                         AgentUninstall.myLog.Info(Form1.log.GetString("L0069", AgentUninstall.culture));
                     }
@@ -469,25 +463,25 @@ namespace ElbeTix
                     {
                         AgentUninstall.myLog.Info(Form1.log.GetString("L0070", AgentUninstall.culture));
                     }
-                    if (stream2 != null)
+                    if (networkStream != null)
                     {
-                        stream2.Close();
+                        networkStream.Close();
                     }
                     if (client != null)
                     {
                         client.Close();
                     }
-                    if (stream != null)
+                    if (sslStream != null)
                     {
-                        stream.Close();
+                        sslStream.Close();
                     }
                 }
                 catch (Exception exception)
                 {
-                    // num has already been decremented, so the first failure reports 2 and the
+                    // tries has already been decremented, so the first failure reports 2 and the
                     // last reports 0.
-                    AgentUninstall.myLog.Error(Form1.log.GetString("L0070", AgentUninstall.culture) + num.ToString() + Form1.log.GetString("L0071", AgentUninstall.culture), exception);
-                    Thread.Sleep(0x3e8);
+                    AgentUninstall.myLog.Error(Form1.log.GetString("L0070", AgentUninstall.culture) + tries.ToString() + Form1.log.GetString("L0071", AgentUninstall.culture), exception);
+                    Thread.Sleep(1000);
                     continue;
                 }
                 break;
@@ -507,12 +501,11 @@ namespace ElbeTix
             {
                 // A missing or unreadable InstallPath leaves the list empty, so nothing is
                 // terminated.
-                foreach (string str in Directory.GetFiles(InstallPath, "*.exe", SearchOption.AllDirectories))
+                foreach (string exePath in Directory.GetFiles(InstallPath, "*.exe", SearchOption.AllDirectories))
                 {
                     try
                     {
-                        string str2 = str.Substring(str.LastIndexOf(@"\") + 1);
-                        list.Add(str2);
+                        list.Add(exePath.Substring(exePath.LastIndexOf(@"\") + 1));
                     }
                     catch
                     {
@@ -525,24 +518,24 @@ namespace ElbeTix
             }
             try
             {
-                int num;
+                int result;
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Process");
-                foreach (ManagementObject obj2 in searcher.Get())
+                foreach (ManagementObject process in searcher.Get())
                 {
                     try
                     {
-                        foreach (string str3 in list)
+                        foreach (string exeName in list)
                         {
                             try
                             {
-                                if (obj2["Name"].ToString() == str3)
+                                if (process["Name"].ToString() == exeName)
                                 {
-                                    o = obj2;
+                                    o = process;
                                     // The argument is the exit code handed to the process. Return
                                     // values not listed in the switch are not logged.
-                                    object obj3 = o.InvokeMethod("Terminate", new object[] { 0 });
-                                    num = int.Parse(obj3.ToString());
-                                    switch (num)
+                                    object returnValue = o.InvokeMethod("Terminate", new object[] { 0 });
+                                    result = int.Parse(returnValue.ToString());
+                                    switch (result)
                                     {
                                         case 0:
                                             AgentUninstall.myLog.Info("Terminate process successfully.");
@@ -564,7 +557,7 @@ namespace ElbeTix
                                             AgentUninstall.myLog.Info("No found path.");
                                             break;
 
-                                        case 0x15:
+                                        case 21:
                                             AgentUninstall.myLog.Info("Arguments error.");
                                             break;
                                     }
@@ -580,9 +573,9 @@ namespace ElbeTix
                     }
                 }
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                AgentUninstall.myLog.Error("StopProcesses error: " + exception2.ToString());
+                AgentUninstall.myLog.Error("StopProcesses error: " + exception.ToString());
             }
         }
 
@@ -775,13 +768,13 @@ namespace ElbeTix
             list.Add("blob com tool");
             list.Add("avesp2007subsitemigrator");
             list.Add("ralmenomigratortool");
-            foreach (string str in list)
+            foreach (string name in list)
             {
                 try
                 {
                     // Matches names without regard to case, which is why lowercase entries in the
                     // list work.
-                    Process[] processesByName = Process.GetProcessesByName(str);
+                    Process[] processesByName = Process.GetProcessesByName(name);
                     IEnumerator enumerator = processesByName.GetEnumerator();
                     while (enumerator.MoveNext())
                     {
@@ -792,7 +785,7 @@ namespace ElbeTix
                             // and the loop moves on to the next name. The 1 s pause gives each
                             // process time to exit.
                             process.Kill();
-                            Thread.Sleep(0x3e8);
+                            Thread.Sleep(1000);
                         }
                     }
                 }
@@ -826,7 +819,7 @@ namespace ElbeTix
                                 try
                                 {
                                     process.Kill();
-                                    Thread.Sleep(0x7d0);
+                                    Thread.Sleep(2000);
                                 }
                                 catch (Exception)
                                 {
@@ -841,7 +834,7 @@ namespace ElbeTix
                                 try
                                 {
                                     process.Kill();
-                                    Thread.Sleep(0x7d0);
+                                    Thread.Sleep(2000);
                                 }
                                 catch (Exception)
                                 {
@@ -850,9 +843,9 @@ namespace ElbeTix
                             }
                         }
                     }
-                    catch (Exception exception2)
+                    catch (Exception processException)
                     {
-                        AgentUninstall.myLog.Error(Form1.log.GetString("L0075", AgentUninstall.culture), exception2);
+                        AgentUninstall.myLog.Error(Form1.log.GetString("L0075", AgentUninstall.culture), processException);
                     }
                 }
             }
