@@ -144,15 +144,15 @@ namespace ElbeTix
                     XmlNode xnode = GetParameter.Readdocave();
                     // socketMode 0, 1 and 2 map to the three transport names. Any other value
                     // leaves SSLtype unchanged from its static initial value or an earlier call.
-                    if (xnode.Attributes["socketMode"].Value.ToString() == "0")
+                    if (xnode.Attributes["socketMode"].Value == "0")
                     {
                         SSLtype = "DocAve";
                     }
-                    else if (xnode.Attributes["socketMode"].Value.ToString() == "1")
+                    else if (xnode.Attributes["socketMode"].Value == "1")
                     {
                         SSLtype = "DocAveSSL";
                     }
-                    else if (xnode.Attributes["socketMode"].Value.ToString() == "2")
+                    else if (xnode.Attributes["socketMode"].Value == "2")
                     {
                         SSLtype = "UserSSL";
                     }
@@ -179,17 +179,17 @@ namespace ElbeTix
                 // every system.
                 if (AveAgentCheck.GetOperationSystemName().IndexOf("Microsoft Windows 2000") < 0)
                 {
-                    DllRegister dll1 = new DllRegister("VSSDriver", AgentUninstall.myLog);
-                    if (!dll1.UnRegisterDll())
+                    DllRegister vssDriver = new DllRegister("VSSDriver", AgentUninstall.myLog);
+                    if (!vssDriver.UnRegisterDll())
                     {
-                        mylog.WriteEntry("unregister error:" + dll1.GetErrorCode(), EventLogEntryType.Error);
+                        mylog.WriteEntry("unregister error:" + vssDriver.GetErrorCode(), EventLogEntryType.Error);
                     }
                 }
 
-                DllRegister dll = new DllRegister("VDIDriver", AgentUninstall.myLog);
-                if (!dll.UnRegisterDll())
+                DllRegister vdiDriver = new DllRegister("VDIDriver", AgentUninstall.myLog);
+                if (!vdiDriver.UnRegisterDll())
                 {
-                    mylog.WriteEntry("unregister error:" + dll.GetErrorCode(), EventLogEntryType.Error);
+                    mylog.WriteEntry("unregister error:" + vdiDriver.GetErrorCode(), EventLogEntryType.Error);
                 }
             }
             catch (Exception e)
@@ -358,7 +358,7 @@ namespace ElbeTix
                     // before the process is released. The error output is read alongside, so
                     // neither pipe can fill while the other is read.
                     Task<string> Error_read = Error_output.ReadToEndAsync();
-                    string output_string = (string)output.ReadToEnd();
+                    string output_string = output.ReadToEnd();
                     string Error_string = Error_read.Result;
 
                     if (p != null)
@@ -390,7 +390,7 @@ namespace ElbeTix
                         StreamReader readerErrOutput = r.StandardError;
 
                         Task<string> errRead = readerErrOutput.ReadToEndAsync();
-                        string outString = (string)readerOutput.ReadToEnd();
+                        string outString = readerOutput.ReadToEnd();
                         string errString = errRead.Result;
 
                         if (outString != "")
@@ -423,17 +423,17 @@ namespace ElbeTix
                     StreamReader output1 = p1.StandardOutput;
                     StreamReader Error_output1 = p1.StandardError;
 
-                    Task<string> Error_read11 = Error_output1.ReadToEndAsync();
-                    string output_string11 = (string)output1.ReadToEnd();
-                    string Error_string11 = Error_read11.Result;
+                    Task<string> Error_read1 = Error_output1.ReadToEndAsync();
+                    string output_string1 = output1.ReadToEnd();
+                    string Error_string1 = Error_read1.Result;
 
-                    if (output_string11 != "")
+                    if (output_string1 != "")
                     {
-                        mylog.WriteEntry("Uninstall EndUserFileMigration.wsp cmd message: " + output_string11, EventLogEntryType.Information);
+                        mylog.WriteEntry("Uninstall EndUserFileMigration.wsp cmd message: " + output_string1, EventLogEntryType.Information);
                     }
-                    if (Error_string11 != "")
+                    if (Error_string1 != "")
                     {
-                        mylog.WriteEntry("Uninstall EndUserFileMigration.wsp cmd error message: " + Error_string11, EventLogEntryType.Information);
+                        mylog.WriteEntry("Uninstall EndUserFileMigration.wsp cmd error message: " + Error_string1, EventLogEntryType.Information);
                     }
                     if (p1 != null)
                     {
@@ -450,11 +450,10 @@ namespace ElbeTix
 
                 try
                 {
-                    string systempath = System.Environment.SystemDirectory.ToString();
+                    string systempath = System.Environment.SystemDirectory;
                     int num = systempath.IndexOf("\\");
                     systempath = systempath.Substring(0, num);
-                    string layoutpath = string.Empty;
-                    layoutpath = wspath + "\\TEMPLATE\\LAYOUTS";
+                    string layoutpath = wspath + "\\TEMPLATE\\LAYOUTS";
 
                     // The folder is deleted only when its cab file is present, so a folder without
                     // that file is left alone.
@@ -516,7 +515,6 @@ namespace ElbeTix
                                         // removed. Other mappings are saved back unchanged.
                                         if (node2.GetAttribute("Key").StartsWith("arc_") == true)
                                         {
-                                            string sValue = node2.GetAttribute("Value");
                                             node1.RemoveChild(node2);
                                             j--;
                                             i--;
@@ -563,17 +561,17 @@ namespace ElbeTix
                             }
 
                             string DeleteArgs = "-o deletesolution -name DocAve_FederatedSearch.wsp";
-                            Process quitProcess = new Process();
-                            quitProcess.StartInfo.FileName = stsadmPath;
-                            quitProcess.StartInfo.Arguments = DeleteArgs;
-                            quitProcess.StartInfo.CreateNoWindow = true;
-                            quitProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                            quitProcess.Start();
+                            Process deleteProcess = new Process();
+                            deleteProcess.StartInfo.FileName = stsadmPath;
+                            deleteProcess.StartInfo.Arguments = DeleteArgs;
+                            deleteProcess.StartInfo.CreateNoWindow = true;
+                            deleteProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                            deleteProcess.Start();
 
-                            if (quitProcess != null)
+                            if (deleteProcess != null)
                             {
-                                quitProcess.WaitForExit();
-                                quitProcess.Close();
+                                deleteProcess.WaitForExit();
+                                deleteProcess.Close();
                             }
 
                             string RetractManagement = "-o retractsolution -immediate -allcontenturls -name RalmeNo_EndUserArchiver.wsp";
@@ -610,11 +608,10 @@ namespace ElbeTix
                         #region Unload In sharepoint search
                         try
                         {
-                            string systempath = System.Environment.SystemDirectory.ToString();
+                            string systempath = System.Environment.SystemDirectory;
                             int num = systempath.IndexOf(@"\");
                             systempath = systempath.Substring(0, num);
-                            string layoutpath = string.Empty;
-                            layoutpath = wspath + @"\TEMPLATE\LAYOUTS";
+                            string layoutpath = wspath + @"\TEMPLATE\LAYOUTS";
 
                             // The saved copy is restored over the modified page only when the copy
                             // exists. Otherwise the current page is kept.
@@ -841,15 +838,14 @@ namespace ElbeTix
             {
 
                 string supportPath = GetParameter.path;
-                string tempFilelocation = @supportPath + "temp\\file.ini";
+                string tempFilelocation = supportPath + "temp\\file.ini";
                 // If file.ini is absent, or reading it throws, the keep list stays empty or
                 // partial, and DeleteFiles then removes everything it can reach under the install
                 // path.
                 if (File.Exists(tempFilelocation))
                 {
-                    string currentFile = string.Empty;
-                    StreamReader sr = null;
-                    sr = File.OpenText(tempFilelocation);
+                    string currentFile;
+                    StreamReader sr = File.OpenText(tempFilelocation);
                     // Each line of file.ini is a path relative to GetParameter.path. Lines ending
                     // in a backslash name directories and go only into the keep list. All other
                     // lines go into both lists.
@@ -860,7 +856,7 @@ namespace ElbeTix
                         {
                             dataFileCollection.Add(currentFile);
                         }
-                        String temp = currentFile.ToString().Replace("\\", string.Empty).Replace("/", string.Empty);
+                        String temp = currentFile.Replace("\\", string.Empty).Replace("/", string.Empty);
                         filecollection.Add(temp);
 
                     }
@@ -892,8 +888,7 @@ namespace ElbeTix
                     CultureInfo.InvariantCulture);
                 Type localFarmType = localFarmObj.GetType();
                 PropertyInfo txProxyProperty = localFarmType.GetProperty("ExternalBinaryStoreClassId");
-                Object ss = new object();
-                Object sdf = txProxyProperty.GetValue(localFarmObj, null);
+                txProxyProperty.GetValue(localFarmObj, null);
                 txProxyProperty.SetValue(localFarmObj, System.Guid.Empty, null);
                 Type[] methodParmsType = new Type[]
             {
