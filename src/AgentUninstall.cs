@@ -598,11 +598,11 @@ namespace ElbeTix
                     // attribute that holds the flag sum.
                     if (FlagSP10)
                     {
-                        agenttype = long.Parse(root.Attributes["agentType2010"].Value.ToString());
+                        agenttype = long.Parse(root.Attributes["agentType2010"].Value);
                     }
                     else 
                     {
-					    agenttype=long.Parse(root.Attributes["agentType"].Value.ToString());
+					    agenttype=long.Parse(root.Attributes["agentType"].Value);
                     }
 					// agentType holds a sum of power-of-two flags, taken apart from the highest
 					// flag down. Each test asks whether the remainder still holds that power and
@@ -1103,7 +1103,7 @@ namespace ElbeTix
 					Thread.Sleep(20);
 					if(file!=null)
 					{
-						fn =file.FullName.ToString();
+						fn =file.FullName;
 						SetFileName(fn);
 						// Paths over 66 characters are cut to 62 plus "....." (67 characters) to
 						// fit the label.
@@ -1313,9 +1313,8 @@ namespace ElbeTix
 				string inipath=defaultpath+@"Uninstall\file.ini";
 				if(File.Exists(inipath))
 				{
-					string line=string.Empty;
-					StreamReader sr=null;
-					sr=File.OpenText(inipath); 
+					string line;
+					StreamReader sr=File.OpenText(inipath); 
 					while((line=sr.ReadLine())!=null)
 					{
 						line=defaultpath+line;
@@ -1326,7 +1325,7 @@ namespace ElbeTix
 						}
 						// Separators are stripped exactly as LoadFiles strips them, so both places
 						// must change together.
-						string tmp=line.ToString().Replace(@"\",string.Empty).Replace(@"/",string.Empty);
+						string tmp=line.Replace(@"\",string.Empty).Replace(@"/",string.Empty);
 						filecollection.Add(tmp);	
 					}
 					sr.Close();
@@ -1407,15 +1406,15 @@ namespace ElbeTix
 						XmlNode root=GetParameter.Readdocave();
 						// socketMode 0, 1 and 2 pick the SSL type sent to the manager. Any other
 						// value leaves SSLtype as it was, "" unless set earlier.
-						if (root.Attributes["socketMode"].Value.ToString() == "0")
+						if (root.Attributes["socketMode"].Value == "0")
 						{
 							SSLtype = "DocAve";
 						}
-						else if (root.Attributes["socketMode"].Value.ToString() == "1")
+						else if (root.Attributes["socketMode"].Value == "1")
 						{
 							SSLtype = "DocAveSSL";
 						}
-						else if (root.Attributes["socketMode"].Value.ToString() == "2")
+						else if (root.Attributes["socketMode"].Value == "2")
 						{
 							SSLtype = "UserSSL";
 						}
@@ -1585,8 +1584,8 @@ namespace ElbeTix
 								{
 									// STSADM comes from the SharePoint 2007 "12" hive under Common
 									// Files.
-									string SystemDrive = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
-									string strSTSADM = SystemDrive + "\\Microsoft Shared\\web server extensions\\12\\BIN\\STSADM.EXE";
+									string commonProgramFiles = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
+									string strSTSADM = commonProgramFiles + "\\Microsoft Shared\\web server extensions\\12\\BIN\\STSADM.EXE";
 									string strCMDLINE = "-o deletesolution -name RalmeNo_AveSiteBin.wsp";
 									Process RetractProcess = new Process();
 									RetractProcess.StartInfo.CreateNoWindow = true;
@@ -1618,8 +1617,8 @@ namespace ElbeTix
 
 								if (UninstallWsp)
 								{
-									string SystemDrive = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
-									string strSTSADM = SystemDrive + "\\Microsoft Shared\\web server extensions\\12\\BIN\\STSADM.EXE";
+									string commonProgramFiles = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
+									string strSTSADM = commonProgramFiles + "\\Microsoft Shared\\web server extensions\\12\\BIN\\STSADM.EXE";
 									string strCMDLINE = "-o deletesolution -name AveAuditSolution.wsp";
 									Process RetractProcess = new Process();
 									RetractProcess.StartInfo.CreateNoWindow = true;
@@ -1788,16 +1787,16 @@ namespace ElbeTix
 									// this directory from here on.
 									System.IO.Directory.SetCurrentDirectory(GetParameter.installpath() + "\\bin\\FileMigrator\\Config\\");
 
-									string SystemDrive = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
+									string commonProgramFiles = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
 									string strSTSADM = null;
 
 									if (FlagSP10)
 									{
-										strSTSADM = SystemDrive + "\\Microsoft Shared\\web server extensions\\14\\BIN\\STSADM.EXE";
+										strSTSADM = commonProgramFiles + "\\Microsoft Shared\\web server extensions\\14\\BIN\\STSADM.EXE";
 									}
 									else
 									{
-										strSTSADM = SystemDrive + "\\Microsoft Shared\\web server extensions\\12\\BIN\\STSADM.EXE";
+										strSTSADM = commonProgramFiles + "\\Microsoft Shared\\web server extensions\\12\\BIN\\STSADM.EXE";
 									}
 									string strCMDLINE = " -o retractsolution -local -allcontenturls -name EndUserFileMigration.wsp";
 									Process RetractProcess = new Process();
@@ -1913,11 +1912,10 @@ namespace ElbeTix
 
 								try
 								{
-									string driver = System.Environment.SystemDirectory.ToString();
+									string driver = System.Environment.SystemDirectory;
 									int i = driver.IndexOf("\\");
 									driver = driver.Substring(0, i);
-									string iisRootDir = string.Empty;
-									iisRootDir = physiPath + "TEMPLATE\\LAYOUTS";
+									string iisRootDir = physiPath + "TEMPLATE\\LAYOUTS";
 
 									if (System.IO.File.Exists(iisRootDir + "\\EndUserFileMigration\\AveUploadFolders.cab") && System.IO.Directory.Exists(iisRootDir + "\\EndUserFileMigration"))
 									{
@@ -2038,15 +2036,15 @@ namespace ElbeTix
 								{
 									System.IO.Directory.SetCurrentDirectory(GetParameter.installpath() + "\\bin\\SP2007Arch\\Config\\");
 									{
-										string SystemDrive = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
+										string commonProgramFiles = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
 										string strSTSADM = null;
 										if (FlagSP10)
 										{
-											strSTSADM = SystemDrive + "\\Microsoft Shared\\web server extensions\\14\\BIN\\STSADM.EXE";
+											strSTSADM = commonProgramFiles + "\\Microsoft Shared\\web server extensions\\14\\BIN\\STSADM.EXE";
 										}
 										else
 										{
-											strSTSADM = SystemDrive + "\\Microsoft Shared\\web server extensions\\12\\BIN\\STSADM.EXE";
+											strSTSADM = commonProgramFiles + "\\Microsoft Shared\\web server extensions\\12\\BIN\\STSADM.EXE";
 										}
 										string strCMDLINE = "-o retractsolution -immediate -allcontenturls -name DocAve_FederatedSearch.wsp";
 										Process RetractProcess = new Process();
@@ -2063,16 +2061,16 @@ namespace ElbeTix
 										if (UninstallWsp)
 										{
 											strCMDLINE = "-o deletesolution -name DocAve_FederatedSearch.wsp";
-											Process Retras = new Process();
-											Retras.StartInfo.FileName = strSTSADM;
-											Retras.StartInfo.Arguments = strCMDLINE;
-											Retras.StartInfo.CreateNoWindow = true;
-											Retras.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-											Retras.Start();
-											if (Retras != null)
+											Process DeleteProcess = new Process();
+											DeleteProcess.StartInfo.FileName = strSTSADM;
+											DeleteProcess.StartInfo.Arguments = strCMDLINE;
+											DeleteProcess.StartInfo.CreateNoWindow = true;
+											DeleteProcess.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+											DeleteProcess.Start();
+											if (DeleteProcess != null)
 											{
-												Retras.WaitForExit();
-												Retras.Close();
+												DeleteProcess.WaitForExit();
+												DeleteProcess.Close();
 											}
 										}
 
@@ -2091,16 +2089,16 @@ namespace ElbeTix
 										if (UninstallWsp)
 										{
 											strCMDLINE1 = "-o deletesolution -name RalmeNo_EndUserArchiver.wsp";
-											Process Retras = new Process();
-											Retras.StartInfo.FileName = strSTSADM;
-											Retras.StartInfo.Arguments = strCMDLINE1;
-											Retras.StartInfo.CreateNoWindow = true;
-											Retras.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-											Retras.Start();
-											if (Retras != null)
+											Process DeleteProcess = new Process();
+											DeleteProcess.StartInfo.FileName = strSTSADM;
+											DeleteProcess.StartInfo.Arguments = strCMDLINE1;
+											DeleteProcess.StartInfo.CreateNoWindow = true;
+											DeleteProcess.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+											DeleteProcess.Start();
+											if (DeleteProcess != null)
 											{
-												Retras.WaitForExit();
-												Retras.Close();
+												DeleteProcess.WaitForExit();
+												DeleteProcess.Close();
 											}
 										}
 									}
@@ -2112,11 +2110,10 @@ namespace ElbeTix
 								}
 								try
 								{
-									string driver = System.Environment.SystemDirectory.ToString();
+									string driver = System.Environment.SystemDirectory;
 									int i = driver.IndexOf("\\");
 									driver = driver.Substring(0, i);
-									string iisRootDir = string.Empty;
-									iisRootDir = physiPath + "TEMPLATE\\LAYOUTS";
+									string iisRootDir = physiPath + "TEMPLATE\\LAYOUTS";
 									// The .ave copy is put back as osssearchresults.aspx. The
 									// current file goes first because File.Move throws when the
 									// target exists.
@@ -2229,8 +2226,8 @@ namespace ElbeTix
 								p.Close();
 								if (UninstallWsp)
 								{
-									string SystemDrive = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
-									string strSTSADM = SystemDrive + "\\Microsoft Shared\\web server extensions\\12\\BIN\\STSADM.EXE";
+									string commonProgramFiles = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
+									string strSTSADM = commonProgramFiles + "\\Microsoft Shared\\web server extensions\\12\\BIN\\STSADM.EXE";
 									string strCMDLINE = "-o deletesolution -name DocAveEndUserItemRestore.wsp";
 									Process RetractProcess = new Process();
 									RetractProcess.StartInfo.CreateNoWindow = true;
