@@ -107,7 +107,7 @@ namespace ElbeTix
             {
                 rect2 = Rectangle.FromLTRB(rect2.Right - crect - 1, (rect2.Height - crect) / 2, rect2.Right, (rect2.Height + crect) / 2);
             }
-            SkinDraw.DrawRect1(g, SkinImage.checkbox, rect2, index);
+            SkinDraw.DrawFrame(g, SkinImage.checkbox, rect2, index);
         }
     }
 }

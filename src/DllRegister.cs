@@ -133,10 +133,10 @@ namespace ElbeTix
                 {
                     dllModule = LoadLibrary(mDllFullName);//返回引用模塊
 
-                    DllUnregisterServer dllRegisterServer =
+                    DllUnregisterServer dllUnregisterServer =
                         GetAddress(dllModule, "DllUnregisterServer", typeof(DllUnregisterServer))
                         as DllUnregisterServer;
-                    mErrorCode = dllRegisterServer();
+                    mErrorCode = dllUnregisterServer();
 
                     if (mErrorCode == 0 || mErrorCode == 0x8002801C)
                     {

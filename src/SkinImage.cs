@@ -24,7 +24,7 @@ namespace ElbeTix
         /// <summary>
         /// Draws frame index of the strip into rect.
         /// </summary>
-        public static void DrawRect1(Graphics g, ImageObject obj, Rectangle rect, int index)
+        public static void DrawFrame(Graphics g, ImageObject obj, Rectangle rect, int index)
         {
             Rectangle src = new Rectangle(obj.Width * index, 0, obj.Width, obj.Height);
             g.DrawImage(obj.img, rect, src, GraphicsUnit.Pixel);
